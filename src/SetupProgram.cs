@@ -339,6 +339,13 @@ namespace CubeshelfSetup
             }
             catch { }
 
+            // The message is shown before the folder removal is started, so its one-second wait
+            // begins only once the user has closed it and this process is about to exit.
+            if (!silent)
+            {
+                MessageBox.Show("Cubeshelf has been uninstalled.", "Uninstall Cubeshelf", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
+
             // Clean installation directory
             if (!string.IsNullOrEmpty(installDir) && Directory.Exists(installDir) && installDir.IndexOfAny(new[] { '"', '%' }) < 0)
             {
@@ -352,6 +359,9 @@ namespace CubeshelfSetup
                     {
                         FileName = "cmd.exe",
                         Arguments = $"/C ping 127.0.0.1 -n 2 > nul & rmdir /S /Q \"{installDir}\"",
+                        // The shell starts outside the install folder, which the uninstall
+                        // shortcut makes the current one, so rmdir can remove it.
+                        WorkingDirectory = Path.GetTempPath(),
                         WindowStyle = ProcessWindowStyle.Hidden,
                         CreateNoWindow = true
                     });
@@ -361,12 +371,6 @@ namespace CubeshelfSetup
                     }
                 }
                 catch { }
-            }
-
-            // This message appears while the folder removal is still pending in the background.
-            if (!silent)
-            {
-                MessageBox.Show("Cubeshelf has been uninstalled.", "Uninstall Cubeshelf", MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
 
