@@ -200,7 +200,7 @@ namespace CubeshelfSetup
             Title = "Cubeshelf Setup (v1.0.0)";
             // The icon is null when the resource is missing or cannot be decoded, which leaves the
             // default window icon.
-            Icon = (ImageSource)LoadEmbeddedPng("LogoBg.png");
+            Icon = LoadEmbeddedPng("LogoBg.png");
             Width = 600;
             SizeToContent = SizeToContent.Height;
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
