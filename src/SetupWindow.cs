@@ -294,7 +294,7 @@ namespace CubeshelfSetup
             root.Children.Add(headerGrid);
 
             // Hero card: logo badge next to the product name, version and tagline.
-            Border iconHero = new Border
+            Border heroCard = new Border
             {
                 CornerRadius = new CornerRadius(16),
                 Background = ParseBrush("#12FFFFFF"),
@@ -359,8 +359,8 @@ namespace CubeshelfSetup
             });
             Grid.SetColumn(headline, 1);
             heroGrid.Children.Add(headline);
-            iconHero.Child = heroGrid;
-            root.Children.Add(iconHero);
+            heroCard.Child = heroGrid;
+            root.Children.Add(heroCard);
 
             // PRIMARY FORM OPTIONS CONTAINER ---------------------------------------------------
             _formSection = new StackPanel();
@@ -448,7 +448,7 @@ namespace CubeshelfSetup
             Grid.SetColumn(socialLinks, 0);
             actions.Children.Add(socialLinks);
 
-            StackPanel waybuttons = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
+            StackPanel actionButtons = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
             Button cancelBtn = new Button
             {
                 Content = "Cancel",
@@ -457,7 +457,7 @@ namespace CubeshelfSetup
             // Cancel, the close button and Finish all just close the window; nothing here cleans
             // up a partial install.
             cancelBtn.Click += (s, e) => Close();
-            waybuttons.Children.Add(cancelBtn);
+            actionButtons.Children.Add(cancelBtn);
 
             _installBtn = new Button
             {
@@ -469,10 +469,10 @@ namespace CubeshelfSetup
             // The handler is attached after the button is built, and it reads the toggles and
             // folder box when clicked, not when the window is constructed.
             _installBtn.Click += OnInstallClick;
-            waybuttons.Children.Add(_installBtn);
+            actionButtons.Children.Add(_installBtn);
 
-            Grid.SetColumn(waybuttons, 1);
-            actions.Children.Add(waybuttons);
+            Grid.SetColumn(actionButtons, 1);
+            actions.Children.Add(actionButtons);
             _formSection.Children.Add(actions);
 
             root.Children.Add(_formSection);
