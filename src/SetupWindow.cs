@@ -43,7 +43,7 @@ namespace CubeshelfSetup
         /// </summary>
         private readonly Button _installBtn;
 
-        // Enhanced Interactive Theme (Dynamic UI Styles with animated transitions)
+        // Theme: styles for the toggle switches, buttons and text box, with animated transitions
         public static void ApplySetupTheme(Application app)
         {
             // The dictionary is parsed from XAML text at runtime, so the xmlns declarations must
